@@ -115,9 +115,9 @@ namespace TacticalView
         public void FireBattery(Vector3 targ)
         {
             // The battery fires only when the target lies within 0.2 radians of the heading and
-            // the cooldown has run out; the angles are compared without wrapping.
+            // the cooldown has run out; the difference is wrapped into -π..π.
             if (bat_cdown == 0)
-                if (Math.Abs(Math.Atan2(targ.Y - smc.Trans.Y, targ.X - smc.Trans.X) - smc.Rot.Z) < 0.2f)
+                if (Math.Abs(Math.IEEERemainder(Math.Atan2(targ.Y - smc.Trans.Y, targ.X - smc.Trans.X) - smc.Rot.Z, 2 * Math.PI)) < 0.2f)
                 {
                     Vector3 ppos = mod.JointPosVector(7);
                     ppos.TransformCoordinate(Matrix.RotationZ(smc.Rot.Z));
@@ -468,10 +468,9 @@ namespace TacticalView
             Trans += speed;
             Rot += rot_speed;
 
-            // Heading is wrapped only once it passes a full turn either way, so it stays within
-            // about -2π to 2π.
-            if (Rot.Z > 2 * Math.PI) Rot.Z = Rot.Z - (float)(2 * Math.PI);
-            if (Rot.Z < -2 * Math.PI) Rot.Z = Rot.Z + (float)(2 * Math.PI);
+            // Heading is wrapped once it passes half a turn either way, so it stays within -π to π.
+            if (Rot.Z > Math.PI) Rot.Z = Rot.Z - (float)(2 * Math.PI);
+            if (Rot.Z < -Math.PI) Rot.Z = Rot.Z + (float)(2 * Math.PI);
         }
     }
 

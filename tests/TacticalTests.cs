@@ -88,6 +88,30 @@ namespace TacticalView.Tests
         }
 
         [Fact]
+        public void PastHalfATurnTheBatteryFiresAheadAndTheRearTurretTakesAnAsteroidBehind()
+        {
+            rock.smc.Trans = new Vector3(300, 300, 0);
+            Press(Keys.A, Keys.A, Keys.A, Keys.A, Keys.A);
+
+            // 0.002 radians a step: just short of half a turn, then a point just across the seam.
+            scene.Tick(1560);
+            double aim = scene.ps.smc.Rot.Z + 0.1;
+            scene.MouseDown(scene.ps.smc.Trans + new Vector3(50 * (float)Math.Cos(aim), 50 * (float)Math.Sin(aim), 0), new Vector2(400, 300));
+            Assert.Single(scene.ps.proj);
+
+            // On to 340 degrees, then hold: an asteroid 210 degrees off the bow is behind the ship.
+            scene.Tick(1410);
+            Press(Keys.D, Keys.D, Keys.D, Keys.D, Keys.D);
+            Assert.InRange(scene.ps.smc.Rot.Z, -Math.PI, Math.PI);
+            double behind = scene.ps.smc.Rot.Z + 210 * Math.PI / 180;
+            rock.smc.Trans = scene.ps.smc.Trans + new Vector3(30 * (float)Math.Cos(behind), 30 * (float)Math.Sin(behind), 0);
+            float hp = rock.hp;
+
+            Ticks(100);
+            Assert.Equal(hp - 20, rock.hp);
+        }
+
+        [Fact]
         public void EscapeOrAClickOnTheMenuButtonLeavesTheViewAndAClickElsewhereDoesNot()
         {
             scene.MouseDown(new Vector3(50, 0, 0), new Vector2(400, 300));
