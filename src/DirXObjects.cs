@@ -25,7 +25,6 @@ namespace DirXObjects
         }
 
         Device device;
-        public int id;
 
         List<Joint> joints = new List<Joint>();
 
@@ -34,7 +33,6 @@ namespace DirXObjects
         public DirXModel(Device device, int id)
         {
             this.device = device;
-            this.id = id;
         }
 
         /// <summary>
