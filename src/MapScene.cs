@@ -134,7 +134,7 @@ namespace TacticalView
             }
 
             // inside system
-            if (sys_in >= 0) if(l_butt) shipl.SetTarget(pos);
+            else if (sys_in >= 0) if(l_butt) shipl.SetTarget(pos);
         }
 
         /// <summary>

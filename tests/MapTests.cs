@@ -34,6 +34,8 @@ namespace TacticalView.Tests
             Assert.Equal(1, map.shipl.sys_in);
             Assert.Equal(-30, map.shipl.pos.X, 3);
             Assert.Equal(0, map.shipl.pos.Y, 3);
+            // The click that enters the system sets no course.
+            Assert.NotEqual(new Vector3(11, 10, 0), map.shipl.targ);
         }
 
         [Fact]
