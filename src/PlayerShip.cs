@@ -140,8 +140,7 @@ namespace TacticalView
                     if ((proj[j].Trans - so[i].smc.Trans).Length() < so[i].diameter)
                     {
                         so[i].hp -= proj[j].damage;
-                        // A projectile that hits is removed without Dispose, unlike projectiles
-                        // that run out of range.
+                        proj[j].Dispose();
                         proj.RemoveAt(j);
                         j--;
                     }

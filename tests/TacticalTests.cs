@@ -1,5 +1,9 @@
 using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
+using DirXObjects;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Xunit;
@@ -54,9 +58,19 @@ namespace TacticalView.Tests
             scene.MouseDown(new Vector3(100, 0, 0), new Vector2(400, 300));
             Assert.Single(scene.ps.proj);
 
+            // A shell model with geometry, so that its release shows in its vertex buffer.
+            string dir = Path.Combine(Path.GetTempPath(), "vel-test");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "slug.vel"), "joint -1 0 0 0\ntri 0 0 0 0 1 0 0 0 1 0\n");
+            DirXModel slug = scene.ps.proj[0].mod = new DirXModel(device, 2);
+            slug.from3DFile(device, dir + "\\", "slug.vel", 1.0f, -2, true);
+            IList joints = (IList)typeof(DirXModel).GetField("joints", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(slug);
+            VertexBuffer vb = (VertexBuffer)joints[0].GetType().GetField("vb").GetValue(joints[0]);
+
             Ticks(800);
             Assert.Empty(scene.ps.proj);
             Assert.Equal(850, rock.hp);
+            Assert.True(vb.Disposed);
         }
 
         [Fact]
