@@ -282,7 +282,8 @@ namespace TacticalView
         public VertexBuffer laser = null;
         CustomVertex.PositionColored[] verts = new CustomVertex.PositionColored[2];
 
-        public Random ra1 = new Random();
+        // One generator for all turrets, so beams fired in the same tick scatter differently.
+        public static Random ra1 = new Random();
 
         public float damage = 20;
 
@@ -363,8 +364,6 @@ namespace TacticalView
 
                 // The random offset of up to ±2.5 on each axis makes beams scatter around the
                 // target.
-                ra1 = new Random();
-
                 act_cooldown = max_cooldown;
                 target = targ + new Vector3((ra1.Next(50) / 10.0f) - 2.5f, (ra1.Next(50) / 10.0f) - 2.5f, (ra1.Next(50) / 10.0f) - 2.5f);
             }
