@@ -163,7 +163,7 @@ namespace TacticalView
 
             bool go = true;
 
-            // This region matches the menu rectangle created at 5,5 with size 50x40; a click there
+            // This region matches the menu rectangle from corner 5,5 to 50,40; a click there
             // leaves the view instead of firing.
             if( screen_pos.X < 50 && screen_pos.Y < 40){
                 exit_tmode = true;
