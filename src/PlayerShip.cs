@@ -311,7 +311,7 @@ namespace TacticalView
 
         public void SetTarget(int targ_rot, int targ_type, int targ_ind)
         {
-            bool no_in_range = false;
+            bool in_range = false;
 
             // A bearing is accepted if it, or it shifted by plus or minus 360, lies strictly
             // inside def_rot ± limit_rot; for def_rot 180 and limit 105, a bearing of -90 becomes
@@ -319,24 +319,24 @@ namespace TacticalView
             if (def_rot - limit_rot < targ_rot && def_rot + limit_rot > targ_rot )
             {
                 this.targ_rot = targ_rot;
-                no_in_range = true;
+                in_range = true;
             }
 
             if (def_rot - limit_rot < targ_rot + 360 && def_rot + limit_rot > targ_rot + 360)
             {
                 this.targ_rot = targ_rot + 360;
-                no_in_range = true;
+                in_range = true;
             }
 
             if (def_rot - limit_rot < targ_rot - 360 && def_rot + limit_rot > targ_rot - 360)
             {
                 this.targ_rot = targ_rot - 360;
-                no_in_range = true;
+                in_range = true;
             }
 
             // When no form is in the arc, the previous target index is kept while has_target stays
             // false.
-            if (no_in_range)
+            if (in_range)
             {
                 has_target = true;
 
