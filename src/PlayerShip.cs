@@ -418,15 +418,15 @@ namespace TacticalView
 
         public Vector3 oaccel;
 
-        public float ftrust = 0;
-        public float rtrust = 0;
+        public float fthrust = 0;
+        public float rthrust = 0;
 
         public float fdrift = 0;
         public float rdrift = 0;
 
         public float speed_factor = 0.05f;
 
-        public float max_trust = 5;
+        public float max_thrust = 5;
 
         public ShipMoveControl()
         {
@@ -439,21 +439,21 @@ namespace TacticalView
 
         public void Move()
         {
-            if (rtrust > max_trust) rtrust = max_trust;
-            if (rtrust < -max_trust) rtrust = -max_trust;
-            if (ftrust > max_trust) ftrust = max_trust;
-            if (ftrust < -max_trust) ftrust = -max_trust;
+            if (rthrust > max_thrust) rthrust = max_thrust;
+            if (rthrust < -max_thrust) rthrust = -max_thrust;
+            if (fthrust > max_thrust) fthrust = max_thrust;
+            if (fthrust < -max_thrust) fthrust = -max_thrust;
 
-            // Positive rtrust turns clockwise; at the clamped maximum of 5 this is 0.002 radians
+            // Positive rthrust turns clockwise; at the clamped maximum of 5 this is 0.002 radians
             // per step.
-            Rot.Z += rtrust / -2500.0f;
+            Rot.Z += rthrust / -2500.0f;
 
             oaccel = new Vector3(accel.X, accel.Y, accel.Z);
 
-            accel = new Vector3(ftrust, 0, 0);
+            accel = new Vector3(fthrust, 0, 0);
             accel.TransformCoordinate(Matrix.RotationZ(Rot.Z));
             accel.Normalize();
-            accel *= (float)Math.Abs(ftrust) * 0.5f;
+            accel *= (float)Math.Abs(fthrust) * 0.5f;
 
             // Acceleration is smoothed with a 1-in-500 blend of the new value into the old, so
             // thrust changes take hundreds of steps to take effect.
@@ -502,7 +502,7 @@ namespace TacticalView
                 smc.rot_speed = new Vector3(ra1.Next(100) / 80000.0f, ra1.Next(100) / 80000.0f, ra1.Next(100) / 80000.0f);
 
                 smc.fdrift = 0.3f;
-                smc.ftrust = 0.1f;
+                smc.fthrust = 0.1f;
 
                 // generate random coords
                 while (smc.Trans.Length() < 10) smc.Trans = new Vector3(ra1.Next(2 * vis_dist) - vis_dist, ra1.Next(2 * vis_dist) - vis_dist, 0);

@@ -140,17 +140,17 @@ namespace TacticalView
         public void KeyPressed(KeyEventArgs e){
 
             if(e.KeyCode == Keys.W){
-                ps.smc.ftrust++;
+                ps.smc.fthrust++;
             }
             if(e.KeyCode == Keys.S){
-                ps.smc.ftrust--;
+                ps.smc.fthrust--;
             }
 
             if(e.KeyCode == Keys.D){
-                ps.smc.rtrust++;
+                ps.smc.rthrust++;
             }
             if(e.KeyCode == Keys.A){
-                ps.smc.rtrust--;
+                ps.smc.rthrust--;
             }
 
             if( e.KeyCode == Keys.Escape){
