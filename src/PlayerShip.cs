@@ -453,7 +453,7 @@ namespace TacticalView
             accel = new Vector3(fthrust, 0, 0);
             accel.TransformCoordinate(Matrix.RotationZ(Rot.Z));
             accel.Normalize();
-            accel *= (float)Math.Abs(fthrust) * 0.5f;
+            accel *= Math.Abs(fthrust) * 0.5f;
 
             // Acceleration is smoothed with a 1-in-500 blend of the new value into the old, so
             // thrust changes take hundreds of steps to take effect.

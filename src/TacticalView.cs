@@ -43,7 +43,7 @@ namespace TacticalView
 
             // Fill end is interpolated by val/max; with bar_width 25 at pos.X 100, val 30 and max
             // 60 put x2 at 100. A max of zero yields a non-finite x2.
-            x2 = x1 + ((float)val / (float)max) * (x3 - x1);
+            x2 = x1 + ((float)val / max) * (x3 - x1);
 
             c = Color.Green;
 
